@@ -27,7 +27,7 @@ namespace SE_connectservice.Classes
             string CurPath = Directory.GetCurrentDirectory();
             DirectoryInfo dai = Directory.GetParent(CurPath);
             var pf = dai.FullName;
-            string cfn = pf + @"\connect.ini";
+            string cfn = Path.Combine(pf, "connect.ini");
             if (!File.Exists(cfn)) return string.Empty;
 
             IniFile cfg = new IniFile(cfn);

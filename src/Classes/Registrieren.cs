@@ -46,7 +46,7 @@ namespace SE_connectservice.Classes
             {
                 // Zutrittsdatum
                 neuerDS.BZutrittBis = true;
-                neuerDS.DZutrittBis = DateTime.Today.AddMinutes(curValidDays);
+                neuerDS.DZutrittBis = DateTime.Today.AddDays(curValidDays);
             }
             else
             {

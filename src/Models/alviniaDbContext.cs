@@ -39,20 +39,20 @@ namespace SE_connectservice.Models
         public virtual DbSet<Punktekonto> Punktekonto { get; set; }
 
         /// <summary>
-        /// DbQuery maps a keyless read-only type: rows are never change-tracked or saved, and it
+        /// A keyless DbSet maps the read-only view: rows are never change-tracked or saved, and it
         /// has no key, so queries against it cannot use Find.
         /// </summary>
-        public DbQuery<vPresence> vPresence { get; set; } //Query
+        public DbSet<vPresence> vPresence { get; set; } //Query
 
         /// <summary>
-        /// Each entity gets Id as its primary key. Freifelder is not configured here, so its key
-        /// comes from the default Id convention.
+        /// Each entity gets Id as its primary key, or Cid (cId) where it has no Id. Freifelder is not
+        /// configured here, so its key comes from the default Id convention.
         /// </summary>
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<AghasDoor>(entity =>
             {
-                entity.HasKey(e => e.Id);
+                entity.HasKey(e => e.Cid);
             });
 
             modelBuilder.Entity<AnwesenheitGruppe>(entity =>
@@ -87,22 +87,27 @@ namespace SE_connectservice.Models
 
             modelBuilder.Entity<PersonDoor>(entity =>
             {
-                entity.HasKey(e => e.Id);
+                entity.HasKey(e => e.Cid);
             });
 
             modelBuilder.Entity<PersonGruppe>(entity =>
             {
-                entity.HasKey(e => e.Id);
+                entity.HasKey(e => e.Cid);
             });
 
             modelBuilder.Entity<PersonAuthCode>(entity =>
             {
-                entity.HasKey(e => e.Id);
+                entity.HasKey(e => e.cId);
             });
 
             modelBuilder.Entity<Zutrittsmeldung>(entity =>
             {
                 entity.HasKey(e => e.Id);
+            });
+
+            modelBuilder.Entity<vPresence>(entity =>
+            {
+                entity.HasNoKey();
             });
 
         

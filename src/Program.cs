@@ -1,0 +1,30 @@
+using System;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using SE_connectservice.Classes;
+using SE_connectservice.Models;
+
+namespace SE_connectservice
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            // Der Code speichert DateTime.Now in timestamp-Spalten
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+            string cs = Global.GetConnectionString();
+
+            var builder = WebApplication.CreateBuilder(args);
+            // Die Wiederholungsstrategie puffert jedes Ergebnis, so laufen verschachtelte Abfragen wie unter MARS
+            builder.Services.AddDbContext<alviniaContext>(o => o.UseNpgsql(cs, n => n.EnableRetryOnFailure()));
+            builder.Services.AddControllers();
+            builder.Services.AddRazorPages();
+
+            var app = builder.Build();
+            app.MapControllers();
+            app.MapRazorPages();
+            app.Run();
+        }
+    }
+}
