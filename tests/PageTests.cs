@@ -44,6 +44,23 @@ namespace SE_connectservice.Tests
         }
 
         [Fact]
+        public async Task Checkin_OnlineCodeFindsPerson()
+        {
+            int group = app.Group().Id;
+            app.Door(group, "SE");
+            var p = app.Person();
+            string code = AppFixture.Uid();
+            using (var db = app.Db())
+            {
+                db.PersonAuthCode.Add(new PersonAuthCode { cId = AppFixture.Uid(), cExtUserId = p.CExtUserId, cAuthCode = code });
+                db.SaveChanges();
+            }
+            string page = await (await Checkin(app.Client(), group, code)).Content.ReadAsStringAsync();
+            Assert.Contains("Zugang automatisch erfolgt", page);
+            Assert.Single(app.Meldungen(p.CExtUserId));
+        }
+
+        [Fact]
         public async Task Checkin_PunktekontoMustCoverTheBooking()
         {
             int group = app.Group(g => g.BUsePunktekonto = true).Id;
