@@ -37,7 +37,7 @@ namespace SE_connectservice.Tests
 
         public alviniaContext Db() => Factory.Services.CreateScope().ServiceProvider.GetRequiredService<alviniaContext>();
 
-        public HttpClient Client(params (string Key, string Value)[] settings) =>
+        public HttpClient Client(params (string Key, string Value)[] settings) => settings.Length == 0 ? Factory.CreateClient() :
             Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) =>
                 c.AddInMemoryCollection(settings.ToDictionary(s => s.Key, s => s.Value)))).CreateClient();
 
