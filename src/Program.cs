@@ -16,8 +16,7 @@ namespace SE_connectservice
             string cs = Global.GetConnectionString();
 
             var builder = WebApplication.CreateBuilder(args);
-            // Die Wiederholungsstrategie puffert jedes Ergebnis, so laufen verschachtelte Abfragen wie unter MARS
-            builder.Services.AddDbContext<alviniaContext>(o => o.UseNpgsql(cs, n => n.EnableRetryOnFailure()));
+            builder.Services.AddDbContext<alviniaContext>(o => o.UseNpgsql(cs));
             builder.Services.AddControllers();
             builder.Services.AddRazorPages();
 

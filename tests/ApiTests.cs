@@ -87,7 +87,7 @@ namespace SE_connectservice.Tests
             app.Door(app.Group().Id, "fz-typ-II", reader + "fz-typ-II");
             var p = app.Person();
             string res = await app.Client().GetStringAsync($"/api/values?table=t&cCode={p.CExtUserId}&GeraeteID={reader}&cZefTyp=fz-typ-II&checksum=AB");
-            Assert.Equal($"<Shift><Name>AuthSucc</Name>dataEdata{p.CName}</Shift>AuthFail<ABdata>", res);
+            Assert.Equal($"<Shift><Name>AuthSucc</Name><ABdata>E{p.CName}</ABdata></Shift>", res);
             var z = Assert.Single(app.Meldungen(p.CExtUserId));
             Assert.Equal(("CLEARED_TO_OPEN", 17), (z.CStatus, z.IOperation));
         }
@@ -98,7 +98,7 @@ namespace SE_connectservice.Tests
             string reader = "R" + AppFixture.Uid();
             var p = app.Person();
             string res = await app.Client().GetStringAsync($"/api/values?table=t&cCode={p.CExtUserId}&GeraeteID={reader}&cZefTyp=fz-typ-II&checksum=AB");
-            Assert.Contains("AuthFail</Name>dataFehler Aktion im Reader nicht angelegt!", res);
+            Assert.Equal("<Shift><Name>AuthFail</Name><ABdata>Fehler Aktion im Reader nicht angelegt!</ABdata></Shift>", res);
             using var db = app.Db();
             Assert.True(db.Door.Single(d => d.CExtDoorId == reader + "fz-typ-II").BManuell);
             Assert.Empty(app.Meldungen(p.CExtUserId));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using SE_connectservice.Models;
@@ -135,6 +136,25 @@ namespace SE_connectservice.Tests
             var p = db.Person.Single(x => x.CName == vorname);
             Assert.Equal(("Firma", "Herr Berg"), (p.CFrei1, p.CFrei2));
             Assert.Equal("Person_Card_Print", db.Jobs.Single(j => j.TableName == "Person" && j.TableID == p.Id).CJobArt);
+        }
+
+        [Fact]
+        public async Task Register_OpensWithoutContactChoices()
+        {
+            using var db = app.Db();
+            var row = db.Freifelder.First(f => f.iIndex == 2);
+            string auswahl = row.cAuswahl;
+            row.cAuswahl = null;
+            db.SaveChanges();
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, (await app.Client().GetAsync("/Visit/Register")).StatusCode);
+            }
+            finally
+            {
+                row.cAuswahl = auswahl;
+                db.SaveChanges();
+            }
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace SE_connectservice.Classes
             if (persGrps == null) return false;
             
             int Ergebnis = 0;
-            foreach( var PersGrp in persGrps)
+            foreach( var PersGrp in persGrps.ToList())
             {
                 Ergebnis = context.GruppeDoor.Count(x => x.CExtDoorId == ExtDoorId && x.CExtGroupId == PersGrp.CExtGroupId);
                 if (Ergebnis > 0)

@@ -115,7 +115,7 @@ namespace SE_connectservice.Controllers
 			string sData = "data";
 			string shiftOpenTag = "<Shift>";
 			string dataOpenTag = "<" + HexChecksum + sData + ">";
-			string dataCloseTag = "</" + sData + ">";
+			string dataCloseTag = "</" + HexChecksum + sData + ">";
 			string nameOpenTag = "<Name>";
 			string nameCloseTag = "</Name>";
 			string shiftCloseTag = "</Shift>";
@@ -123,14 +123,14 @@ namespace SE_connectservice.Controllers
 			sRet = shiftOpenTag;
 			if (bauth)
 			{
-				sRet += nameOpenTag + "AuthSucc" + nameCloseTag + sData + CreateStatName(Action) + sData + Name;
+				sRet += nameOpenTag + "AuthSucc" + nameCloseTag + dataOpenTag + CreateStatName(Action) + Name + dataCloseTag;
 			}
 			else
 			{
-				sRet += dataCloseTag + "AuthFail" + nameCloseTag + sData + Name;
+				sRet += nameOpenTag + "AuthFail" + nameCloseTag + dataOpenTag + Name + dataCloseTag;
 			}
 
-			sRet += shiftCloseTag + "AuthFail" + dataOpenTag;
+			sRet += shiftCloseTag;
 
 			return sRet;
 		}

@@ -69,7 +69,7 @@ namespace SE_connectservice.Pages
             else if (!string.IsNullOrEmpty(defAgbez)) {
                 //richtige ag mit Bezeichnung suchen und wenn vorhanden hier einstellen...
                 //geht leider nicht:
-                selectedAnwesenheitsGruppe = _context.AnwesenheitGruppe.Where(aw => aw.Id.ToString() == defAgbez).Select(aw => aw.Id).FirstOrDefault();
+                selectedAnwesenheitsGruppe = _context.AnwesenheitGruppe.Where(aw => aw.Id.ToString() == defAgbez).Select(aw => (int?)aw.Id).FirstOrDefault();
                 if (selectedAnwesenheitsGruppe != null) RouteAgId = defAgbez; //wird an URL angehängt beim Buchen
             }
 
@@ -337,7 +337,7 @@ namespace SE_connectservice.Pages
         public class CheckinDto
         {
             [Required]
-            [RegularExpression(@"^[K,G,T]{1}$", ErrorMessage = "Booking-Typ not allowed.")]
+            [RegularExpression(@"^[KGT]{1}$", ErrorMessage = "Booking-Typ not allowed.")]
             [Display(Name = "Booking-Typ")]
             public string BookingTyp { get; set; }
 

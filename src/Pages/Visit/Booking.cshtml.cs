@@ -69,7 +69,7 @@ namespace SE_connectservice.Pages.Visit
         public class BookingDto
         {
             [Required]
-            [RegularExpression("^[K,G]{1}$", ErrorMessage = "Booking-Typ not allowed.")]
+            [RegularExpression("^[KG]{1}$", ErrorMessage = "Booking-Typ not allowed.")]
             [Display(Name = "Booking-Typ")]
             public string BookingTyp { get; set; }
 

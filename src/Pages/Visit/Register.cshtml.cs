@@ -97,7 +97,7 @@ namespace SE_connectservice.Pages.Visit
                             select b.cAuswahl;
             // Freifeld 2 holds the contact choices as one comma-separated string, e.g. "A,B" gives
             // two entries.
-            var auswahl = dataQuery.FirstOrDefault().Split(',').ToList();
+            var auswahl = (dataQuery.FirstOrDefault()?.Split(',') ?? Array.Empty<string>()).ToList();
             AnsprechpartnerLst = new SelectList(auswahl, selectedAuswahl);
         }
 
