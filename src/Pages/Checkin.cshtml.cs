@@ -68,7 +68,6 @@ namespace SE_connectservice.Pages
             }
             else if (!string.IsNullOrEmpty(defAgbez)) {
                 //richtige ag mit Bezeichnung suchen und wenn vorhanden hier einstellen...
-                //geht leider nicht:
                 selectedAnwesenheitsGruppe = _context.AnwesenheitGruppe.Where(aw => aw.Id.ToString() == defAgbez).Select(aw => (int?)aw.Id).FirstOrDefault();
                 if (selectedAnwesenheitsGruppe != null) RouteAgId = defAgbez; //wird an URL angehängt beim Buchen
             }
