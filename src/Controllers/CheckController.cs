@@ -46,39 +46,38 @@ namespace SE_connectservice.Controllers
         }
         private string GetGueltigkeiten(Person p)
         {
-            bool THREE = true;
-            string n = "</MNr>";
-            string k;
-            string n1 = string.Empty;
+            string trenner = "</MNr>";
+            string anwesend;
+            string frei2 = string.Empty;
 
             if (p.CFrei2 != string.Empty) {
-                n1 = "<Frei2>" + p.CFrei2 + "</Frei2>" + n;
+                frei2 = "<Frei2>" + p.CFrei2 + "</Frei2>" + trenner;
             }
-            string n2 = string.Empty;
+            string frei1 = string.Empty;
             if (p.CFrei1 != string.Empty) {
-                n2 = "<Frei1>" + p.CFrei1 + "</Frei1>" + n;
+                frei1 = "<Frei1>" + p.CFrei1 + "</Frei1>" + trenner;
             }
-            string n3 = (p.BAktiv == THREE) ? string.Empty : "<nonactive>";
-            string n4 = (p.BBanned == true) ? "<Banned>" : string.Empty;
-            string n5 = (p.BPresence == true) ? string.Empty : "<nonpresent>";
+            string nichtAktiv = (p.BAktiv == true) ? string.Empty : "<nonactive>";
+            string gesperrt = (p.BBanned == true) ? "<Banned>" : string.Empty;
+            string nichtAnwesend = (p.BPresence == true) ? string.Empty : "<nonpresent>";
 
-            string[] s1 = new string[] { "<unbekannt>", "<intern>", "<extern>", "<Besucher>", "<Referent>", "<Fremdfirma>" };
+            string[] anwesendTexte = new string[] { "<unbekannt>", "<intern>", "<extern>", "<Besucher>", "<Referent>", "<Fremdfirma>" };
 
-            k = "<Anwesend>N" + n;
-            var z = _ctx.vPresence.Where(v => v.CExtUserId == p.CExtUserId)
+            anwesend = "<Anwesend>N" + trenner;
+            var presence = _ctx.vPresence.Where(v => v.CExtUserId == p.CExtUserId)
                         .FirstOrDefault();
-            if (z != null)
+            if (presence != null)
             {
-                if (z.DZeitpunkt != null)
+                if (presence.DZeitpunkt != null)
                 {
-                    k = s1[(int)z.IAnwesend] + "</Anwesend><Seit>" + z.DZeitpunkt.ToString() + "</Seit>" + n;
+                    anwesend = anwesendTexte[presence.IAnwesend] + "</Anwesend><Seit>" + presence.DZeitpunkt.ToString() + "</Seit>" + trenner;
                 }
             }
 
-            string n6 = p.CName + " " + p.CName2 + n + n1 + n2 + n + n3 + n4 + n5 + k
-                       + "<Gültig von>" + p.DZutrittVon.Date.ToString().Substring(0, 10) + "</Gültig von><Gültig bis>" + p.DZutrittBis.Date.ToString().Substring(0, 10) + n;
+            string res = p.CName + " " + p.CName2 + trenner + frei2 + frei1 + trenner + nichtAktiv + gesperrt + nichtAnwesend + anwesend
+                       + "<Gültig von>" + p.DZutrittVon.Date.ToString().Substring(0, 10) + "</Gültig von><Gültig bis>" + p.DZutrittBis.Date.ToString().Substring(0, 10) + trenner;
 
-            return n6;
+            return res;
         }
 
         [HttpGet]
