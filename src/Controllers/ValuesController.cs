@@ -94,8 +94,7 @@ namespace SE_connectservice.Controllers
 		{
 			if (sec > 0)
 			{
-				vPresence vPresence = new vPresence();
-				vPresence = this._context.vPresence.Where(p => p.CExtUserId == this.person.CExtUserId).FirstOrDefault();
+				vPresence vPresence = this._context.vPresence.Where(p => p.CExtUserId == this.person.CExtUserId).FirstOrDefault();
 
 				if (vPresence != null)
 				{
@@ -137,8 +136,7 @@ namespace SE_connectservice.Controllers
 
 		private string GetTypeDoorId(string ReaderId)
 		{
-			Door door = new Door();
-			door = this._context.Door.Where(d => d.CExtDoorId == ReaderId).FirstOrDefault();
+			Door door = this._context.Door.Where(d => d.CExtDoorId == ReaderId).FirstOrDefault();
 
 			if (door == null)
 			{
@@ -149,8 +147,7 @@ namespace SE_connectservice.Controllers
 				}
 			}
 
-			AghasDoor aghasDoor = new AghasDoor();
-			aghasDoor = this._context.AghasDoor.Where(d => d.CExtDoorId == ReaderId).FirstOrDefault();
+			AghasDoor aghasDoor = this._context.AghasDoor.Where(d => d.CExtDoorId == ReaderId).FirstOrDefault();
 
 			if (aghasDoor != null)
 			{
