@@ -52,11 +52,11 @@ namespace SE_connectservice.Controllers
 
             if (neuerDS.bPrintCard)
             {
-                addJob("Person", (long)Person.Id, "Drucken");
+                addJob("Person", Person.Id, "Drucken");
             }
             if (neuerDS.bSendMail)
             {
-                addJob("Person", (long)Person.Id, "Mailen");
+                addJob("Person", Person.Id, "Mailen");
             }
         }
         [HttpPost]
@@ -72,7 +72,7 @@ namespace SE_connectservice.Controllers
             }
 
             // -------------------      eintragen und ggf. sofort buchen     ----------
-            var s = new SE_connectservice.Classes.Registrieren(_ctx, _cfg);
+            var registrieren = new SE_connectservice.Classes.Registrieren(_ctx, _cfg);
             int iAnwesenheitsgruppenID;
 
             // ------ falls nötig Anwesenheitsgruppen-ID holen
@@ -85,9 +85,9 @@ namespace SE_connectservice.Controllers
 
 
 
-            string cErrMsg, ZeitStempel;
+            string cErrMsg, newExtUserId;
 
-            if (!s.Execute(out cErrMsg, out ZeitStempel, neuerDS))
+            if (!registrieren.Execute(out cErrMsg, out newExtUserId, neuerDS))
             {
                 Rueckgabe = "<ErrNo>" + cErrMsg;
                 _logger.LogWarning(Rueckgabe);
@@ -102,7 +102,7 @@ namespace SE_connectservice.Controllers
             {
                 var bu = new Buchen(_ctx);
                 string errmsg;
-                if (!bu.Execute(out errmsg, ZeitStempel, cAutoEingecheckt))
+                if (!bu.Execute(out errmsg, newExtUserId, cAutoEingecheckt))
                 {
                     Rueckgabe = "Anmeldung nicht akzeptiert: " + errmsg;
                     _logger.LogWarning(Rueckgabe);
