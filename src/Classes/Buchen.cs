@@ -61,8 +61,8 @@ namespace SE_connectservice.Classes
             if (anwG == null) return false;
             if (anwG.IMaxAnwesende < 1) return false;
 
-            int MaxAnwesende = context.vPresence.Count(x => x.IstAnwesenheitGruppe_Id == AnwesenheitGrpID && x.IAnwesend == 1);
-            return (MaxAnwesende >= anwG.IMaxAnwesende);
+            int Anwesende = context.vPresence.Count(x => x.IstAnwesenheitGruppe_Id == AnwesenheitGrpID && x.IAnwesend == 1);
+            return (Anwesende >= anwG.IMaxAnwesende);
         }
 
         /// <summary>
