@@ -259,9 +259,9 @@ namespace SE_connectservice.Pages
             return Page();
         }
 
-        private void BuchePk(string exuid, int aghasdoor_id)
+        private void BuchePk(string exuid, int anwesenheitGruppeId)
         {
-            AnwesenheitGruppe ag = _context.AnwesenheitGruppe.Where(ag => ag.Id == aghasdoor_id).FirstOrDefault();
+            AnwesenheitGruppe ag = _context.AnwesenheitGruppe.Where(ag => ag.Id == anwesenheitGruppeId).FirstOrDefault();
             //Punktekonto für die PP 'exuid' mit dem Wert '-1'
             //Kommentar ist der Name der 'ag'
             Punktekonto pk = new Punktekonto();
