@@ -61,7 +61,7 @@ namespace SE_connectservice.Pages.Visit
         /// Adds the job if missing, otherwise reopens the existing one by clearing BErledigt, so
         /// repeat registrations never create duplicate jobs for the same person and type.
         /// </summary>
-        private void GetGlobalJob(string tableName, long tableId, string jobArt)
+        private void AddJob(string tableName, long tableId, string jobArt)
         {
             var rec = _context.Jobs.Where(j => j.TableName == tableName
                                             && j.TableID == tableId
@@ -86,8 +86,8 @@ namespace SE_connectservice.Pages.Visit
             // The person is looked up again by the external id that Registrieren returned, to get
             // the numeric Id the jobs table keys on.
             var pers = _context.Person.Where(d => d.CExtUserId == extId).FirstOrDefault();
-            if (aDt.bPrintCard) GetGlobalJob("Person", pers.Id, "Person_Card_Print");
-            if (aDt.bSendMail) GetGlobalJob("Person", pers.Id, "Person_Mail_NewUser");
+            if (aDt.bPrintCard) AddJob("Person", pers.Id, "Person_Card_Print");
+            if (aDt.bSendMail) AddJob("Person", pers.Id, "Person_Mail_NewUser");
         }
 
         public void Freifeld2AuswahlDropDownList(object selectedAuswahl = null)
